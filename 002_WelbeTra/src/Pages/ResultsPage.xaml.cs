@@ -1,0 +1,67 @@
+using WelbeTra.PageViews;
+using System;
+using System.Collections.Generic;
+using Microsoft.Maui;
+using Microsoft.Maui.Controls;
+using Microsoft.Maui.Controls.Shapes;
+using Microsoft.Maui.Graphics;
+using Microsoft.Maui.Layouts;
+using DataBaseManager;
+namespace WelbeTra.Pages;
+
+public partial class ResultstPage : ContentPage
+{
+    List<QuestionView> oldQuestionViews = new List<QuestionView>(),
+        newQuestionViews=new List<QuestionView>();
+
+    List<Question> questions = new List<Question>();
+
+    public ResultstPage()
+    {
+        InitializeComponent();
+    }
+    
+    public void Initialize(int pointsGotten,int maxPointsToGot,float percents,List<QuestionView> questions,bool passed,int testCompletionTime)
+    {
+        // Keeps the caller's list itself; the answers are read from these views when the review is
+        // built.
+        oldQuestionViews = questions;
+
+        questions.ForEach(q => this.questions.Add(q.CurrentQuestion));
+
+        ResultsLabel.Text=passed?"Zdałeś test":"Nie zdałeś testu";
+
+        // Percent is shown as the raw float, unrounded.
+        ResultProperties.Text = $" Uzyskałeś {pointsGotten}/{maxPointsToGot} punktów czyli {percents}%";
+
+        // A negative duration would format with a leading minus; removing it shows the magnitude,
+        // e.g. -90 becomes 00:01:30.
+        string completionTime=TimeSpan.FromSeconds(testCompletionTime).ToString().Replace("-","");
+        CompletionTimeLabel.Text="Uzupełnienie testu zajęło ci "+completionTime;
+
+        FillQuestions();
+
+    }
+    void FillQuestions()
+    {
+
+        foreach(var question in this.oldQuestionViews)
+        {
+            // Each review item is a new read-only view holding the answer that was selected, so
+            // the test views are not reparented.
+            QuestionView newQuestionView = new QuestionView(question.CurrentQuestion,true,question.GetAnswerSelector().GetSelectedAnswer());
+
+            QuestionsStackPanel.Children.Add(newQuestionView);
+            newQuestionViews.Add(newQuestionView);
+        }
+    }
+    protected override bool OnBackButtonPressed()
+    {
+        // Goes up two levels, skipping the finished test; returning true stops the default single
+        // pop.
+        Shell.Current.GoToAsync("../..");
+
+        Navigation.RemovePage(this);
+        return true;
+    }
+}
