@@ -37,7 +37,8 @@ public partial class VALRALINDataBase
 		IsBusy = true;
 		try
 		{
-			const string Connection = "Server=db.example; Port=3306; " +
+			// QUIZ_DB_HOST, when set, names the server in place of db.example.
+			string Connection = $"Server={Environment.GetEnvironmentVariable("QUIZ_DB_HOST") ?? "db.example"}; Port=3306; " +
 					"Database=quiz_tests; User=quiz_tests; Pwd=YOUR_PASSWORD; SslMode=Preferred;";
 			_connection = new MySqlConnection(Connection);
 			await _connection.OpenAsync();
