@@ -13,13 +13,13 @@ await db.AddSection("Matematyka");
 // The chapter is stored anew on every run, so its questions don't pile up.
 await db.DeleteChapter("Ułamki");
 await db.AddChapter("Ułamki", "Matematyka", 10, 50);
-await db.AddTopic("Dodawanie", 2, "Ułamki");
-Topic topic = new("Dodawanie", 2, "Ułamki");
+await db.AddTopic("Dodawanie", 3, "Ułamki");
+Topic topic = new("Dodawanie", 3, "Ułamki");
 string[][] questions =
 [
 	["1/2 + 1/2 = ?", "1", "2", "1/4", "0", "1"],
-	["1/4 + 1/4 = ?", "1/8", "1/2", "2/4", "1", "23"],
-	["1/3 + 1/3 = ?", "2/6", "1/9", "2/3", "1", "3"],
+	["1/4 + 1/4 = ?", "1/8", "1/2", "2/4", "1/16", "23"],
+	["1/3 + 1/3 = ?", "2/6", "1/9", "2/3", "3/9", "3"],
 ];
 foreach (var q in questions)
 {
