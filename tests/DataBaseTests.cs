@@ -83,11 +83,21 @@ public class DataBaseTests
 	}
 
 	[Fact]
-	public async Task AddUserWithAnEmptyArgumentThrowsAndIsNoLongerBusy()
+	public async Task FailedUserCommandsThrowAndLeaveTheDataBaseUsable()
 	{
 		await Connected();
 		await Assert.ThrowsAsync<Exception>(() => db.AddUser("Jan", "", "1", "2030-01-01"));
 		Assert.False(db.IsBusy);
+
+		string surname = Unique("Nowicka");
+		await Assert.ThrowsAsync<MySqlConnector.MySqlException>(() => db.AddUser("Ola", surname, "1", "2031-02-30"));
+		Assert.False(db.IsBusy);
+		await db.AddUser("Ola", surname, "1", "2031-02-28");
+		User user = Assert.Single(await db.GetUsers(surname));
+		user.Name = null;
+		await Assert.ThrowsAsync<MySqlConnector.MySqlException>(() => db.EditUser(user));
+		Assert.False(db.IsBusy);
+		Assert.Equal("Ola", Assert.Single(await db.GetUsers(surname)).Name);
 	}
 
 	[Fact]
@@ -167,16 +177,26 @@ public class DataBaseTests
 		Assert.Equal(("Kąty", 2, chapter), (topic.TopicName, topic.NumOfQuestions, topic.ChapterName));
 		await db.AddQuestion(NewQuestion("Kąt prosty?", chapter, topic, "4"));
 
+		// A topic of the same name in another chapter keeps its questions.
+		string other = Unique("Algebra");
+		await db.AddChapter(other, Unique("Matematyka"), 0, 50);
+		await db.AddTopic("Kąty", 1, other);
+		await db.AddQuestion(NewQuestion("Kąt półpełny?", other, new Topic("Kąty", 1, other), "1"));
+
 		string renamed = Unique("Trójkąty");
 		await db.EditTopic(renamed, "Kąty", 3, topic.ID, chapter);
 		Chapter loaded = await db.GetChapter(chapter);
 		Assert.Equal((renamed, 3), (loaded.TopicsConfig[0].TopicName, loaded.TopicsConfig[0].NumOfQuestions));
 		Assert.Equal(renamed, Assert.Single(loaded.Questions).QuestionTopic.TopicName);
+		Assert.Equal("Kąty", Assert.Single((await db.GetChapter(other)).Questions).QuestionTopic.TopicName);
 
 		await db.DeleteTopic(renamed, topic.ID);
 		loaded = await db.GetChapter(chapter);
 		Assert.Empty(loaded.TopicsConfig);
 		Assert.Empty(loaded.Questions);
+		await db.AddTopic("Kąty", 1, chapter);
+		await db.DeleteTopic("Kąty", Assert.Single(await db.GetTopicInChapter(chapter)).ID);
+		Assert.Single((await db.GetChapter(other)).Questions);
 	}
 
 	[Fact]
@@ -193,6 +213,9 @@ public class DataBaseTests
 		await db.AddQuestion(withPhoto);
 		await db.AddQuestion(NewQuestion("Góra?", chapter, topic, "1"));
 
+		// A name with no chapter gives the same empty Chapter as an empty name.
+		Assert.Null((await db.GetChapter(Unique("Brak"))).Name);
+		Assert.False(db.IsBusy);
 		Chapter loaded = await db.GetChapter(chapter);
 
 		Assert.Equal((chapter, section, 15, 70), (loaded.Name, loaded.ParentSectionName, loaded.TimeForAnswer, loaded.PassTreshold));

@@ -64,6 +64,7 @@ public partial class VALRALINDataBase
 		// Runs before this method opens the connection, because it opens and closes the shared
 		// connection itself.
 		string[] chapters = await GetChaptersName();
+		IsBusy = true;
 		foreach (var chapter in chapters)
 		{
 			if (chapter == chapterName)
@@ -94,6 +95,7 @@ public partial class VALRALINDataBase
 	{
 		IsBusy = true;
 		string[] existingChapters = await GetChaptersName();
+		IsBusy = true;
 		foreach (var chapter in existingChapters)
 		{
 			if (chapter == newChapterName)
@@ -175,8 +177,14 @@ public partial class VALRALINDataBase
 
 		MySqlDataReader propertiesReader = await chapterPropertiesCommand.ExecuteReaderAsync();
 		// Reads only the first matching row, by position: 2 ParentSectionName, 3 TimeForAnswer, 4
-		// PassTreshold.
-		await propertiesReader.ReadAsync();
+		// PassTreshold. A name with no row returns a default Chapter, as an empty name does.
+		if (!await propertiesReader.ReadAsync())
+		{
+			await propertiesReader.CloseAsync();
+			await _connection.CloseAsync();
+			IsBusy = false;
+			return new();
+		}
 
 		timeForAnswer = (int)propertiesReader[3];
 		string parentSectionName = (string)propertiesReader[2];
@@ -186,6 +194,7 @@ public partial class VALRALINDataBase
 
 		//przeczytanie topicków z bazy
 		Topic[] topics = await GetTopicInChapter(chapterName);
+		IsBusy = true;
 
 		//przeczytanie pytań z bazy
 		await _connection.OpenAsync();

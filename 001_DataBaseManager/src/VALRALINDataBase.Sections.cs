@@ -14,6 +14,7 @@ public partial class VALRALINDataBase
 	{
 		IsBusy = true;
 		var sections = await GetSections();
+		IsBusy = true;
 		foreach(var section in sections)
 		{
 			if(section.Value == sectionName)
@@ -39,6 +40,7 @@ public partial class VALRALINDataBase
 	{
 		IsBusy = true;
 		var sections = await GetSections();
+		IsBusy = true;
 		foreach (var sec in sections)
 		{
 			if (sec.Value == sectionName)

@@ -22,6 +22,7 @@ public partial class VALRALINDataBase
 				return;
 			}
 		}
+		IsBusy = true;
 		MySqlCommand sqlCommand = new("INSERT INTO Topics (TopicName, NumberOfQuestions, ChapterName)" +
 			" VALUES (@Topic, @Num, @Chapter)", _connection);
 		sqlCommand.Parameters.AddWithValue("Topic", topic);
@@ -50,13 +51,14 @@ public partial class VALRALINDataBase
 				return;
 			}
 		}
+		IsBusy = true;
 
 		MySqlCommand topicCommand = new("UPDATE Topics SET TopicName= @Topic," +
 			" NumberOfQuestions= @Num WHERE ID= @Id", _connection);
 		// Questions refer to topics by name, not ID, so a rename also has to rewrite
-		// Questions.ParentTopic.
+		// Questions.ParentTopic, in this chapter only.
 		MySqlCommand questionCommand = new("UPDATE Questions SET ParentTopic= @NewTopic WHERE" +
-			" ParentTopic= @OldTopic", _connection);
+			" ParentTopic= @OldTopic AND ParentChapterName= @Chapter", _connection);
 
 		topicCommand.Parameters.AddWithValue("Topic", newTopicName);
 		topicCommand.Parameters.AddWithValue("Num", numOfQuestions);
@@ -64,6 +66,7 @@ public partial class VALRALINDataBase
 
 		questionCommand.Parameters.AddWithValue("NewTopic", newTopicName);
 		questionCommand.Parameters.AddWithValue("OldTopic", oldTopicName);
+		questionCommand.Parameters.AddWithValue("Chapter", chapter);
 
 		await _connection.OpenAsync();
 		await topicCommand.ExecuteNonQueryAsync();
@@ -74,20 +77,23 @@ public partial class VALRALINDataBase
 	}
 
 	/// <summary>
-	/// Removes the topic row by ID and every question whose ParentTopic equals topicName.
+	/// Removes the topic row by ID and every question of its chapter whose ParentTopic equals
+	/// topicName. The questions go first, while the topic row still names the chapter.
 	/// </summary>
 	public async Task DeleteTopic(string topicName, int id)
 	{
 		IsBusy = true;
 		MySqlCommand topicCommand = new("DELETE FROM Topics WHERE ID= @Id", _connection);
-		MySqlCommand questionCommand = new("DELETE FROM Questions WHERE ParentTopic= @Topic", _connection);
+		MySqlCommand questionCommand = new("DELETE FROM Questions WHERE ParentTopic= @Topic" +
+			" AND ParentChapterName= (SELECT ChapterName FROM Topics WHERE ID= @Id)", _connection);
 
 		topicCommand.Parameters.AddWithValue("Id", id);
 		questionCommand.Parameters.AddWithValue("Topic", topicName);
+		questionCommand.Parameters.AddWithValue("Id", id);
 
 		await _connection.OpenAsync();
-		await topicCommand.ExecuteNonQueryAsync();
 		await questionCommand.ExecuteNonQueryAsync();
+		await topicCommand.ExecuteNonQueryAsync();
 		await _connection.CloseAsync();
 		IsBusy = false;
 	}

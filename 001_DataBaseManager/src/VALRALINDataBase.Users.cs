@@ -44,9 +44,18 @@ public partial class VALRALINDataBase
 		cmd.Parameters.AddWithValue("UserExpDate", expirationDate);
 		// The shared connection is opened just for this command and closed after it. Every method
 		// in this class follows the same pattern.
-		await _connection.OpenAsync();
-		await cmd.ExecuteNonQueryAsync();
-		await _connection.CloseAsync();
+		try
+		{
+			await _connection.OpenAsync();
+			await cmd.ExecuteNonQueryAsync();
+			await _connection.CloseAsync();
+		}
+		catch (Exception)
+		{
+			await _connection.CloseAsync();
+			IsBusy = false;
+			throw;
+		}
 
 		IsBusy = false;
 		return codeStr;
@@ -69,18 +78,28 @@ public partial class VALRALINDataBase
 		{
 			command = new MySqlCommand("SELECT * FROM Users", _connection);
 		}
-		await _connection.OpenAsync();
-		MySqlDataReader reader = await command.ExecuteReaderAsync();
-		while (await reader.ReadAsync())
+		try
 		{
+			await _connection.OpenAsync();
+			MySqlDataReader reader = await command.ExecuteReaderAsync();
+			while (await reader.ReadAsync())
+			{
 
-			// Columns are read by position: 0 ID, 1 Name, 2 Surname, 3 PhoneNumber, 4 LoginCode, 5
-			// ExpirationDate. Only the date part of the expiry is kept.
-			var ts = (DateTime)reader[5];
-			var e = DateOnly.FromDateTime(ts);
-			users.Add(new User(reader[1].ToString(), reader[2].ToString(), reader[3].ToString(), e, reader[4].ToString(), (uint)(int)reader[0]));
+				// Columns are read by position: 0 ID, 1 Name, 2 Surname, 3 PhoneNumber, 4 LoginCode, 5
+				// ExpirationDate. Only the date part of the expiry is kept.
+				var ts = (DateTime)reader[5];
+				var e = DateOnly.FromDateTime(ts);
+				users.Add(new User(reader[1].ToString(), reader[2].ToString(), reader[3].ToString(), e, reader[4].ToString(), (uint)(int)reader[0]));
+			}
+			await _connection.CloseAsync();
 		}
-		await _connection.CloseAsync();
+		catch (Exception)
+		{
+			// Closing the connection also closes the reader.
+			await _connection.CloseAsync();
+			IsBusy = false;
+			throw;
+		}
 		IsBusy = false;
 		return users.ToArray();
 	}
@@ -106,6 +125,7 @@ public partial class VALRALINDataBase
 		}
 		catch (Exception)
 		{
+			await _connection.CloseAsync();
 			IsBusy = false;
 			throw;
 		}
@@ -117,9 +137,18 @@ public partial class VALRALINDataBase
 		IsBusy = true;
 		MySqlCommand cmd = new("DELETE FROM Users WHERE ID= @UserID", _connection);
 		cmd.Parameters.AddWithValue("UserID", (int)id);
-		await _connection.OpenAsync();
-		await cmd.ExecuteNonQueryAsync();
-		await _connection.CloseAsync();
+		try
+		{
+			await _connection.OpenAsync();
+			await cmd.ExecuteNonQueryAsync();
+			await _connection.CloseAsync();
+		}
+		catch (Exception)
+		{
+			await _connection.CloseAsync();
+			IsBusy = false;
+			throw;
+		}
 		IsBusy = false;
 	}
 }
