@@ -121,7 +121,6 @@ public class AppTests
 		Assert.Equal(5, marks.Values.Count(mark => mark == null));
 
 		host.Do("back");
-		host.Do("tap " + section);
 		host.Do("tap " + chapter);
 		host.Do("tap Q1 2");
 		host.Do("tap Q2 3");
@@ -142,7 +141,7 @@ public class AppTests
 		host.Do("tap " + chapter);
 		host.Do("tap EndTestBtn");
 		host.Do("back");
-		Assert.IsType<SectionSelectionPage>(host.Page);
+		Assert.IsType<ChapterSelectionPage>(host.Page);
 		Assert.DoesNotContain(host.Shell.Navigation.NavigationStack, p => p is ExamPage or ResultstPage);
 	}
 }

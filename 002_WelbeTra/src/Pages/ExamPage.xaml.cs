@@ -158,7 +158,8 @@ namespace WelbeTra.Pages
             // cannot open several result pages.
             EndTestBtn.IsEnabled = false;
             ResultstPage resultPage = new ResultstPage();
-            await Task.Run(() =>
+            // Initialize sets labels and adds views, so it runs on the page's UI thread.
+            await Dispatcher.DispatchAsync(() =>
             {
                 resultPage.Initialize(pointsGotten, maxPointsToGet, percents, questionViews, passed, completionTime);
             });

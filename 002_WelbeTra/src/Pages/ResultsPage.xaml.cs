@@ -57,9 +57,9 @@ public partial class ResultstPage : ContentPage
     }
     protected override bool OnBackButtonPressed()
     {
-        // Goes up two levels, skipping the finished test; returning true stops the default single
-        // pop.
-        Shell.Current.GoToAsync("../..");
+        // Goes up one level to the chapter list, as the finished test already removed itself from
+        // the stack; returning true stops the default single pop.
+        Shell.Current.GoToAsync("..");
 
         Navigation.RemovePage(this);
         return true;

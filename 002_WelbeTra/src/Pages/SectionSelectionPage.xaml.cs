@@ -39,8 +39,9 @@ public partial class SectionSelectionPage : ContentPage
                 if (s is Button but)
                 {
                     string sectionName = but.Text;
-                    await chapterSelection.Initialize(sectionName);
-                    await Navigation.PushAsync(chapterSelection);
+                    // A section with no chapters pushes no page.
+                    if (await chapterSelection.Initialize(sectionName))
+                        await Navigation.PushAsync(chapterSelection);
                 }
 
                 _buttons.ForEach (b =>
