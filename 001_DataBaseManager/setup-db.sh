@@ -11,7 +11,7 @@ if ! mariadb-admin ping --silent >/dev/null 2>&1; then
 	mkdir -p /run/mysqld
 	chown mysql:mysql /run/mysqld
 	setsid mariadbd-safe </dev/null >/dev/null 2>&1 &
-	for _ in $(seq 60); do
+	for _ in $(seq 300); do
 		mariadb-admin ping --silent >/dev/null 2>&1 && break
 		sleep 1
 	done
