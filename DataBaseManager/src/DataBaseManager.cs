@@ -146,12 +146,12 @@ namespace DataBaseManager
             }
 
             List<byte> correctAnswers = [];
-            foreach (KeyValuePair<byte, Answer> answers in Answers)
+            foreach (KeyValuePair<byte, Answer> pair in Answers)
             {
-                Answer answer = answers.Value;
+                Answer answer = pair.Value;
                 if (answer.IsCorrect)
                 {
-                    correctAnswers.Add(answers.Key);
+                    correctAnswers.Add(pair.Key);
                 }
             }
             // Copies the collected keys into an array of exactly the found count; for keys 1..4

@@ -29,7 +29,7 @@ public partial class VALRALINDataBase
 		await _connection.CloseAsync();
 		IsBusy = false;
 
-		return (from chapter in chapters select chapter).ToArray();
+		return chapters.ToArray();
 	}
 
 	/// <summary>
@@ -51,7 +51,7 @@ public partial class VALRALINDataBase
 		await _connection.CloseAsync();
 		IsBusy = false;
 
-		return (from chapter in chapters select chapter).ToArray();
+		return chapters.ToArray();
 	}
 
 	/// <summary>
@@ -175,21 +175,21 @@ public partial class VALRALINDataBase
 		chapterPropertiesCommand.Parameters.AddWithValue("Name", chapterName);
 		await _connection.OpenAsync();
 
-		MySqlDataReader propertiesReader = await chapterPropertiesCommand.ExecuteReaderAsync();
+		MySqlDataReader reader = await chapterPropertiesCommand.ExecuteReaderAsync();
 		// Reads only the first matching row, by position: 2 ParentSectionName, 3 TimeForAnswer, 4
 		// PassTreshold. A name with no row returns a default Chapter, as an empty name does.
-		if (!await propertiesReader.ReadAsync())
+		if (!await reader.ReadAsync())
 		{
-			await propertiesReader.CloseAsync();
+			await reader.CloseAsync();
 			await _connection.CloseAsync();
 			IsBusy = false;
 			return new();
 		}
 
-		timeForAnswer = (int)propertiesReader[3];
-		string parentSectionName = (string)propertiesReader[2];
-		passTreshold = (int)propertiesReader[4];
-		await propertiesReader.CloseAsync();
+		timeForAnswer = (int)reader[3];
+		string parentSectionName = (string)reader[2];
+		passTreshold = (int)reader[4];
+		await reader.CloseAsync();
 		await _connection.CloseAsync();
 
 		//przeczytanie topicków z bazy
@@ -202,9 +202,9 @@ public partial class VALRALINDataBase
 		MySqlCommand questionCommand = new("SELECT * FROM Questions" +
 			" WHERE ParentChapterName=@Name", _connection);
 		questionCommand.Parameters.AddWithValue("Name", chapterName);
-		propertiesReader = await questionCommand.ExecuteReaderAsync();
+		reader = await questionCommand.ExecuteReaderAsync();
 
-		while (propertiesReader.Read())
+		while (reader.Read())
 		{
 			// Question columns by position: 0 ID, 1 ParentChapterName, 2 ParentTopic, 3 Question,
 			// 4 to 7 the four answers, 8 CorrectAnswer, 9 Image, 10 Shuffle.
@@ -214,14 +214,12 @@ public partial class VALRALINDataBase
 			//odczyt i przypisanie informacji o poprawnych odpowiedzaich z bazy
 			//bazie poprawne odpowiedzi zapisywane są w postaci liczb od 1 do 4, 
 			//gdzie 1 odpowiada pierwszej odpowiedzi, 2 - drugiej, 3 - trzeciej i 4 - czwartej
-			string correctanswers = (string)propertiesReader[8];
+			string correctanswers = (string)reader[8];
 
-			var AnswerOne = new Answer((string)propertiesReader[4], false);
-			var AnswerTwo = new Answer((string)propertiesReader[5], false);
-			var AnswerThree = new Answer((string)propertiesReader[6], false);
-			var AnswerFour = new Answer((string)propertiesReader[7], false);
-
-			holder[0] = AnswerOne; holder[1] = AnswerTwo; holder[2] = AnswerThree; holder[3] = AnswerFour;
+			holder[0] = new Answer((string)reader[4], false);
+			holder[1] = new Answer((string)reader[5], false);
+			holder[2] = new Answer((string)reader[6], false);
+			holder[3] = new Answer((string)reader[7], false);
 
 			// Each digit marks that answer as correct. For example, "24" sets answers 2 and 4. A
 			// non-digit character makes int.Parse throw, and a digit outside 1 to 4 indexes
@@ -242,22 +240,22 @@ public partial class VALRALINDataBase
 			// the question's ParentTopic name.
 			Question question = new Question
 			{
-				QuestionText = (string)propertiesReader[3],
-				QuestionTopic = Array.Find(topics, (p) => p.TopicName == (string)propertiesReader[2]),
-				ID = (int)propertiesReader[0],
-				ParentChapter = (string)propertiesReader[1],
+				QuestionText = (string)reader[3],
+				QuestionTopic = Array.Find(topics, (p) => p.TopicName == (string)reader[2]),
+				ID = (int)reader[0],
+				ParentChapter = (string)reader[1],
 				Answers = answers,
-				ShuffleQuestions = propertiesReader.GetBoolean(10),
+				ShuffleQuestions = reader.GetBoolean(10),
 			};
 			// Only a NULL Image, whose string form is empty, leaves PhotoBytes unset. A stored
 			// zero-length blob is still assigned as an empty array.
-			if (!propertiesReader[9].ToString().IsNullOrEmpty())
+			if (!reader[9].ToString().IsNullOrEmpty())
 			{
-				question.PhotoBytes = (byte[])propertiesReader[9];
+				question.PhotoBytes = (byte[])reader[9];
 			}
 			questions.Add(question);
 		}
-		await propertiesReader.CloseAsync();
+		await reader.CloseAsync();
 		await _connection.CloseAsync();
 		IsBusy = false;
 		return new Chapter(chapterName, questions.ToArray(), topics, parentSectionName, timeForAnswer, passTreshold);

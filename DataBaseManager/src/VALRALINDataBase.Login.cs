@@ -24,11 +24,11 @@ public partial class VALRALINDataBase
 		while (await reader.ReadAsync())
 		{
 			found = true;
-			var ts = (DateTime)reader[5];
-			var e = DateOnly.FromDateTime(ts);
+			var expirationDateTime = (DateTime)reader[5];
+			var expirationDate = DateOnly.FromDateTime(expirationDateTime);
 			var today = DateOnly.FromDateTime(DateTime.Now);
 			// Compares local dates only, so the expiry day itself still counts as valid.
-			if (e < today)
+			if (expirationDate < today)
 			{
 				await reader.CloseAsync();
 				await _connection.CloseAsync();

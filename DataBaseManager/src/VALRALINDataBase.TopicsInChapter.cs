@@ -41,6 +41,6 @@ public partial class VALRALINDataBase
 		await reader.CloseAsync();
 		await _connection.CloseAsync();
 		IsBusy = false;
-		return (from topic in topics select topic).ToArray();
+		return topics.ToArray();
 	}
 }

@@ -87,9 +87,9 @@ public partial class VALRALINDataBase
 
 				// Columns are read by position: 0 ID, 1 Name, 2 Surname, 3 PhoneNumber, 4 LoginCode, 5
 				// ExpirationDate. Only the date part of the expiry is kept.
-				var ts = (DateTime)reader[5];
-				var e = DateOnly.FromDateTime(ts);
-				users.Add(new User(reader[1].ToString(), reader[2].ToString(), reader[3].ToString(), e, reader[4].ToString(), (uint)(int)reader[0]));
+				var expirationDateTime = (DateTime)reader[5];
+				var expirationDate = DateOnly.FromDateTime(expirationDateTime);
+				users.Add(new User(reader[1].ToString(), reader[2].ToString(), reader[3].ToString(), expirationDate, reader[4].ToString(), (uint)(int)reader[0]));
 			}
 			await _connection.CloseAsync();
 		}

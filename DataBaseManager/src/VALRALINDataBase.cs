@@ -38,9 +38,9 @@ public partial class VALRALINDataBase
 		try
 		{
 			// QUIZ_DB_HOST, when set, names the server in place of db.example.
-			string Connection = $"Server={Environment.GetEnvironmentVariable("QUIZ_DB_HOST") ?? "db.example"}; Port=3306; " +
+			string connectionString = $"Server={Environment.GetEnvironmentVariable("QUIZ_DB_HOST") ?? "db.example"}; Port=3306; " +
 					"Database=quiz_tests; User=quiz_tests; Pwd=YOUR_PASSWORD; SslMode=Preferred;";
-			_connection = new MySqlConnection(Connection);
+			_connection = new MySqlConnection(connectionString);
 			await _connection.OpenAsync();
 			await _connection.CloseAsync();
 			IsBusy = false;
