@@ -22,11 +22,3 @@ namespace CommunityToolkit.Maui.Converters
 			value == null ? null : ImageSource.FromStream(() => new MemoryStream(value));
 	}
 }
-
-// AnswerView names this namespace in a using and calls nothing from it.
-namespace CommunityToolkit.Maui.Core.Extensions
-{
-	static class Namespace
-	{
-	}
-}

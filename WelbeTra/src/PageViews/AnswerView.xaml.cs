@@ -1,5 +1,3 @@
-using CommunityToolkit.Maui.Converters;
-using CommunityToolkit.Maui.Core.Extensions;
 using DataBaseManager;
 using System;
 

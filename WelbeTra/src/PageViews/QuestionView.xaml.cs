@@ -10,9 +10,9 @@ namespace WelbeTra.PageViews
 	{
 		public Question CurrentQuestion;
 		/// <summary>
-		/// selectedQuestion is the 1-based answer key shown as chosen in result mode; 0 means none.
+		/// selectedAnswer is the 1-based answer key shown as chosen in result mode; 0 means none.
 		/// </summary>
-		public QuestionView(Question question, bool initializeAsResult = false, byte selectedQuestion = 0)
+		public QuestionView(Question question, bool initializeAsResult = false, byte selectedAnswer = 0)
 		{
 			InitializeComponent();
 
@@ -26,7 +26,7 @@ namespace WelbeTra.PageViews
                 PhotoContainerImage.Source = converter.ConvertFrom(question.PhotoBytes);	
             }
 
-			QuestionAnswerSelector.Initialize(CurrentQuestion.Answers, initializeAsResult, selectedQuestion, CurrentQuestion);
+			QuestionAnswerSelector.Initialize(CurrentQuestion.Answers, initializeAsResult, selectedAnswer, CurrentQuestion);
 		}
 
 		/// <summary>

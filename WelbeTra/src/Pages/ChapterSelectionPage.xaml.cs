@@ -43,9 +43,9 @@ namespace WelbeTra.Pages
                         string chapterName = b.Text;
 						ExamPage examPage = new ExamPage();
 
-						Chapter chapterClassBuff = await VALRALINDataBase.Instance.GetChapter(chapterName);
+						Chapter selectedChapter = await VALRALINDataBase.Instance.GetChapter(chapterName);
 
-						examPage.Initialize(chapterClassBuff);
+						examPage.Initialize(selectedChapter);
 						await Navigation.PushAsync(examPage);
                         LoadingIndicator.IsRunning = false;
                     }

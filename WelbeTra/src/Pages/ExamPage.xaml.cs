@@ -93,20 +93,13 @@ namespace WelbeTra.Pages
         {
             Topic[] quesitonTopics = QuestionsChapter.TopicsConfig;
 
-            List<Topic> dataTopicsRows = new List<Topic>();
-            foreach (Topic row in quesitonTopics)
-            {
-                dataTopicsRows.Add(row);
-            }
-
-            foreach (Topic topic in dataTopicsRows)
+            foreach (Topic topic in quesitonTopics)
             {
                 int howManyQuestionsTopicRequires = topic.NumOfQuestions;
 				// Topics are matched by name. If a topic has fewer questions than it requires,
 				// Take simply returns all of them.
 				List<Question> topicQuestions = questions.Where(quest => quest.QuestionTopic.TopicName == topic.TopicName).ToList();
-                List<Question> tempQuestions = Shuffle(topicQuestions);
-                List<Question> selectedTopicQuestions = tempQuestions.Take(howManyQuestionsTopicRequires).ToList();
+                List<Question> selectedTopicQuestions = Shuffle(topicQuestions).Take(howManyQuestionsTopicRequires).ToList();
                 selectedQuestions.AddRange(selectedTopicQuestions);
             }
 

@@ -46,19 +46,19 @@ public partial class LoginPage : ContentPage
         // Saved before login succeeds, so a rejected code is still prefilled next time.
         Preferences.Set("login code", loginCode);
 
-        var logininfo =await VALRALINDataBase.Instance.LogIn(loginCode);
+        var loginInfo =await VALRALINDataBase.Instance.LogIn(loginCode);
 
-        if(logininfo.Key == false)
+        if(loginInfo.Key == false)
         {
-            await DisplayAlert("Błąd logowania", logininfo.Value, "OK");
+            await DisplayAlert("Błąd logowania", loginInfo.Value, "OK");
             LoginBtn.IsEnabled = true;
             LoadingIndicator.IsRunning = false;
             return;
         }
-        var SectionPage =new SectionSelectionPage();
+        var sectionPage =new SectionSelectionPage();
         // Sections are loaded before the push, so the page never appears empty.
-        await SectionPage.Initialize();
-        await Navigation.PushAsync(SectionPage);
+        await sectionPage.Initialize();
+        await Navigation.PushAsync(sectionPage);
         LoadingIndicator.IsRunning = false;
     }
 }

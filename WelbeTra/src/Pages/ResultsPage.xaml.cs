@@ -21,17 +21,17 @@ public partial class ResultstPage : ContentPage
         InitializeComponent();
     }
     
-    public void Initialize(int pointsGotten,int maxPointsToGot,float percents,List<QuestionView> questions,bool passed,int testCompletionTime)
+    public void Initialize(int pointsGotten,int maxPointsToGot,float percents,List<QuestionView> questionViews,bool passed,int testCompletionTime)
     {
         // Keeps the caller's list itself; the answers are read from these views when the review is
         // built.
-        oldQuestionViews = questions;
+        oldQuestionViews = questionViews;
 
-        questions.ForEach(q => this.questions.Add(q.CurrentQuestion));
+        questionViews.ForEach(q => this.questions.Add(q.CurrentQuestion));
 
         ResultsLabel.Text=passed?"Zdałeś test":"Nie zdałeś testu";
 
-        // Percent is shown as the raw float, unrounded.
+        // Percent is shown as passed in, already rounded to one decimal by ExamPage.
         ResultProperties.Text = $" Uzyskałeś {pointsGotten}/{maxPointsToGot} punktów czyli {percents}%";
 
         // A negative duration would format with a leading minus; removing it shows the magnitude,
@@ -45,11 +45,11 @@ public partial class ResultstPage : ContentPage
     void FillQuestions()
     {
 
-        foreach(var question in this.oldQuestionViews)
+        foreach(var questionView in this.oldQuestionViews)
         {
             // Each review item is a new read-only view holding the answer that was selected, so
             // the test views are not reparented.
-            QuestionView newQuestionView = new QuestionView(question.CurrentQuestion,true,question.GetAnswerSelector().GetSelectedAnswer());
+            QuestionView newQuestionView = new QuestionView(questionView.CurrentQuestion,true,questionView.GetAnswerSelector().GetSelectedAnswer());
 
             QuestionsStackPanel.Children.Add(newQuestionView);
             newQuestionViews.Add(newQuestionView);
